@@ -16,6 +16,7 @@ namespace KNmIcapoBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmIcapoWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmIcapoWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmIcapoWCF/AS_GetParams", ReplyAction="http://kactus/IKNmIcapoWCF/AS_GetParamsResponse")]
