@@ -23,7 +23,10 @@ namespace KNmIcapoBD.Tests
             string bin = AppContext.BaseDirectory;
             string exe = Path.Combine(bin, "../../../../../stubs/KactusServer/bin", new DirectoryInfo(bin).Parent.Name, "net48/KactusServer.exe");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.GetFullPath(exe) + "\" " + Port) { RedirectStandardInput = true, RedirectStandardOutput = true });
-            ReadLine();
+            if (ReadLine() == null)
+            {
+                throw new InvalidOperationException("KactusServer did not start: " + exe);
+            }
         }
 
         public static string FreePort()
