@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmIcapoBD.Tests
@@ -127,6 +128,35 @@ namespace KNmIcapoBD.Tests
             finally
             {
                 restarted.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task TimedOutUpdateAndStatement_AreNotSentAgain()
+        {
+            KactusServer own = new KactusServer();
+            try
+            {
+                KNmIcapo updates = own.Login();
+                KNmIcapo statements = own.Login();
+                own.Signal("STOP");
+                Task resume = Task.Delay(TimeSpan.FromSeconds(65)).ContinueWith(t => own.Signal("CONT"));
+                Task<COMException> update = Task.Run(() => Assert.Throws<COMException>(() =>
+                {
+                    object ownerData = null;
+                    int errorCount;
+                    updates.AS_ApplyUpdates("pedidos", new object[] { new object[] { 1, "uno" } }, 0, out errorCount, ref ownerData);
+                }));
+                object dataOut;
+                string error;
+                COMException e = Assert.Throws<COMException>(() => statements.EjecutarSQL(new object[] { "INSERT" }, out dataOut, out error));
+                Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
+                Assert.Contains("El tiempo de inactividad ha sido superado", (await update).Message);
+                await resume;
+            }
+            finally
+            {
+                own.Dispose();
             }
         }
 

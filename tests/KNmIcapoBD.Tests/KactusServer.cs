@@ -43,6 +43,12 @@ namespace KNmIcapoBD.Tests
             return process.StandardOutput.ReadLine();
         }
 
+        // Pauses (STOP) or resumes (CONT) the server process.
+        public void Signal(string name)
+        {
+            Process.Start("kill", "-" + name + " " + process.Id).WaitForExit();
+        }
+
         public KNmIcapo Login()
         {
             KNmIcapo appServer = new KNmIcapo();

@@ -72,11 +72,10 @@ namespace KNmIcapoBD
                 object resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (resp == null) ? DBNull.Value : resp;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (resp == null) ? DBNull.Value : resp;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -517,11 +516,7 @@ namespace KNmIcapoBD
             catch (TimeoutException te)
             {     
                 InicializaServer();
-                object[] Parametros = (object[])pDataIN;
-                object[] data_out;
-                Int32 retu = com.EjecutarSQL(Parametros, out data_out, out pStError);
-                pDataOUT = data_out;
-                return retu;
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
