@@ -11,7 +11,7 @@ namespace KNmIcapoBD
     [ComVisible(true)]
     public interface IKNmIcapo
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         Int32 ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         Int32 Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -35,12 +35,12 @@ namespace KNmIcapoBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -279,11 +279,11 @@ namespace KNmIcapoBD
 
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmIcapoWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IKNmIcapoWCF>(host, port).Channel;
 
         }
 
