@@ -192,9 +192,9 @@ namespace KNmIcapoBD
                 InicializaServer();
                 return com.AS_GetProviderNames();
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -218,9 +218,9 @@ namespace KNmIcapoBD
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -267,9 +267,9 @@ namespace KNmIcapoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ce.Message);
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -308,10 +308,10 @@ namespace KNmIcapoBD
                 p_txtError = ce.Message;
                 return 0;
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
                 p_data_out = 0;
-                p_txtError = ce.Message;
+                p_txtError = te.Message;
                 return 0; ;
             }
             catch (Exception e)
@@ -349,9 +349,9 @@ namespace KNmIcapoBD
                     throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + Message);
           
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -398,9 +398,9 @@ namespace KNmIcapoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -426,9 +426,9 @@ namespace KNmIcapoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -453,9 +453,9 @@ namespace KNmIcapoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -479,9 +479,9 @@ namespace KNmIcapoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException ce)
+            catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
