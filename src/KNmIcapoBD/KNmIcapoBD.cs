@@ -99,7 +99,7 @@ namespace KNmIcapoBD
                 Params = "";
             }
             object[] Parametro;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 Parametro = (object[])Params;
             }
@@ -151,7 +151,7 @@ namespace KNmIcapoBD
             else
             {
                 Parametro = new object[1];
-                Parametro[0] = ""; ;
+                Parametro[0] = "";
             }
 
             try
@@ -291,7 +291,7 @@ namespace KNmIcapoBD
         {
             try
             {
-                g_data_in = (object)p_data_in;
+                g_data_in = p_data_in;
                 object[] InputParams = (object[])p_data_in;
                 object[] data_out;
                 Int32 retu = com.ProgramLogin(InputParams, out data_out, out p_txtError);
@@ -312,7 +312,7 @@ namespace KNmIcapoBD
             {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0; ;
+                return 0;
             }
             catch (Exception e)
             {
@@ -442,8 +442,7 @@ namespace KNmIcapoBD
             try
             {
                 object[] InputParams = (object[])pDataIN;
-                Int32 retu = com.GenerarRMT(InputParams);
-                return retu;
+                return com.GenerarRMT(InputParams);
             }
             catch (FaultException fault)
             {
@@ -504,7 +503,7 @@ namespace KNmIcapoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] Parametros = (object[])pDataIN;
@@ -537,7 +536,7 @@ namespace KNmIcapoBD
                 }
                 else
                 {
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
 
